@@ -296,9 +296,6 @@ public class CompaniesView : IxviVioView
 
 			
 				
-				// auxList refers to the same ArrayList as listAll; filters reassign listAll rather
-				// than changing this list.
-				auxList = listAll;
 					
 				ServerProtocol.Instance.listCompaniesAll = listAll;
 				PlayerPrefs.SetString("CompaniesAll",JSON.JsonEncode(listAll));
@@ -308,6 +305,9 @@ public class CompaniesView : IxviVioView
 						
 		}
 		
+		// auxList refers to the same ArrayList as listAll, downloaded or cached; filters reassign
+		// listAll rather than changing this list.
+		auxList = listAll;
 		fillScroll();
 		
 		loader.SetActive(false);

@@ -266,16 +266,15 @@ public class EventsView : IxviVioView {
 					listAll.Add(element1);
 				}
 
-				// auxList keeps the full sorted list so filters and resetFilters can restore it
-				// after listAll is narrowed. On the cached path it is not set here, so it stays as
-				// Init left it.
-				auxList = listAll;
 				ServerProtocol.Instance.listEventsAll = listAll;
 				PlayerPrefs.SetString("EventsAll", JSON.JsonEncode(listAll));
 				PlayerPrefs.SetString("EventsLastSaved", DateTime.Today.ToShortDateString());
 			}
 		}
 
+		// auxList keeps the full sorted list so filters and resetFilters can restore it after
+		// listAll is narrowed, whether the list was downloaded or cached.
+		auxList = listAll;
 		fillScroll();
 
 		loader.SetActive(false);

@@ -17,6 +17,17 @@ public class Member {
 
 
 /// <summary>
+/// One membership of a community: the member, since when, and the community's id.
+/// </summary>
+public class Members {
+	public int id;
+	public Member member;
+	public string dateSince = string.Empty;
+	public int communityID;
+}
+
+
+/// <summary>
 /// lastMembers is an untyped ArrayList, so its elements need a cast when read.
 /// </summary>
 public class Community {

@@ -265,13 +265,14 @@ public class OportunitiesView : IxviVio.IxviVioView {
 				foreach(Hashtable item in myList){
 					listAll.Add(item);
 				}
-				// auxList keeps the full sorted list that filtering and reset start from.
-				auxList = listAll;
 				ServerProtocol.Instance.listOpportunitiesAll = listAll;
 				PlayerPrefs.SetString ("OpportunitiesAll", IxviVio.JSON.JsonEncode (listAll));
 				PlayerPrefs.SetString ("OpportunitiesLastSaved", System.DateTime.Today.ToShortDateString());
 			}
 		}
+		// auxList keeps the full sorted list that filtering and reset start from, downloaded or
+		// cached.
+		auxList = listAll;
 		fillScroll ();
 		loader.SetActive(false);
 	}

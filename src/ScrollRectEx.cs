@@ -54,4 +54,18 @@ public partial class ScrollRectEx : ScrollRect
 		// Reset so the next gesture is judged fresh.
 		routeToParent = false;
 	}
+
+	/// <summary>
+	/// Runs the action on every component of every ancestor that implements T, nearest first.
+	/// </summary>
+	private void DoForParents<T>(System.Action<T> action) where T : IEventSystemHandler
+	{
+		Transform parent = transform.parent;
+		while (parent != null)
+		{
+			foreach (T component in parent.GetComponents<T>())
+				action(component);
+			parent = parent.parent;
+		}
+	}
 }

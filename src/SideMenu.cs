@@ -28,7 +28,7 @@ public class SideMenu : MonoBehaviour
     [Serializable]
     public class Messages
     {
-        public string[] messages;
+        public string[] messages = new string[0];
     }
 
     public Messages messagesList;

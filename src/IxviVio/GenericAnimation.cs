@@ -1,6 +1,31 @@
 using UnityEngine;
 
 namespace IxviVio { 
+	public enum IXVIVIO_ANIMATION_TYPE
+	{
+		NORMAL,
+		PINGPONG
+	}
+
+	/// <summary>
+	/// Cast to Interpolate.EaseType, so it keeps that enum's order.
+	/// </summary>
+	public enum IXVIVIO_CURVE
+	{
+		LINEAR,
+		EASE_IN_QUAD, EASE_OUT_QUAD, EASE_IN_OUT_QUAD,
+		EASE_IN_CUBIC, EASE_OUT_CUBIC, EASE_IN_OUT_CUBIC,
+		EASE_IN_QUART, EASE_OUT_QUART, EASE_IN_OUT_QUART,
+		EASE_IN_QUINT, EASE_OUT_QUINT, EASE_IN_OUT_QUINT,
+		EASE_IN_SINE, EASE_OUT_SINE, EASE_IN_OUT_SINE,
+		EASE_IN_EXPO, EASE_OUT_EXPO, EASE_IN_OUT_EXPO,
+		EASE_IN_CIRC, EASE_OUT_CIRC, EASE_IN_OUT_CIRC
+	}
+
+	public delegate void TickDelegate(float DeltaTime, float Value, int Loop);
+
+	public delegate void EndDelegate();
+
 	/// <summary>
 	/// Repeat counts whole runs, may be fractional or infinite. CurrentLoop counts completed runs.
 	/// </summary>
@@ -64,17 +89,16 @@ namespace IxviVio {
 				} else if (Repeat>1) {
 					// For a fractional remainder, for example Repeat 1.5, half a duration more is
 					// added, and the run then ends.
-					this.CurrentDuration+=(Repeat)*this.Duration;
+					this.CurrentDuration+=(Repeat-1)*this.Duration;
 					Repeat=1;
 					CurrentLoop++;
 				}
 			}
-			// An animation with no End callback never reports completion, so it stays in the list
-			// until Ended is set.
-			if (this.CurrentDuration <= 0 && End!=null)
+			// When its time is up the animation ends, calling End if one was given.
+			if (this.CurrentDuration <= 0)
 			{
 				this.Ended=true;
-				End();
+				if (End!=null) End();
 				return true;
 			}
 			

@@ -74,10 +74,10 @@ namespace IxviVio {
 		/// </summary>
 		public void StopAnimation(GenericAnimation G)
 		{
-			if (G!=null && G.End!=null && !G.Ended) 
+			if (G!=null && !G.Ended) 
 			{
 				G.Ended=true;
-				G.End();
+				if (G.End!=null) G.End();
 			}
 		}
 	}
