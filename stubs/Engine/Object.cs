@@ -149,6 +149,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in EngineHost.Subtree(this))
 			{
+				if (!g.activeInHierarchy) continue;
 				T c = g.GetComponent<T>();
 				if (c != null) return c;
 			}
