@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using IxviVio;
 using UnityEngine;
 using Xunit;
 
@@ -95,6 +96,38 @@ namespace Tests
 		{
 			Server.Dispose();
 			base.Dispose();
+		}
+	}
+
+	/// <summary>The player's scene and prefabs, run against the backend replacement.</summary>
+	public abstract class AppTest : BackendTest
+	{
+		protected readonly Player.Commands Commands = new Player.Commands(TextWriter.Null);
+
+		/// <summary>Builds the scene as the player does; PlayerPrefs set before it are seen at start.</summary>
+		protected void StartApp()
+		{
+			Player.Scene.RegisterPrefabs();
+			Player.Scene.Build();
+			Step();
+		}
+
+		protected IxviVioView Top { get { return Commands.TopView(); } }
+
+		/// <summary>Opens a view from the side menu and waits until its lists have loaded.</summary>
+		protected T Open<T>(string view) where T : IxviVioView
+		{
+			SideMenu.Instance.openView(view);
+			StepUntil(() => Top is T);
+			Step(2);
+			StepUntil(() => !ServerProtocol.Instance.loadingBG.activeSelf);
+			return (T)Top;
+		}
+
+		/// <summary>The text of the named field of each item under a layout, in order.</summary>
+		protected static List<string> Texts<T>(Transform layout, Func<T, UnityEngine.UI.Text> field) where T : Component
+		{
+			return layout.Cast<Transform>().Select(t => t.GetComponent<T>()).Where(i => i != null).Select(i => field(i).text).ToList();
 		}
 	}
 }
