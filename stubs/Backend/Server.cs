@@ -26,7 +26,6 @@ namespace Backend
 		readonly Dictionary<int, JsonElement> companies = new Dictionary<int, JsonElement>();
 		readonly Dictionary<string, Dictionary<int, JsonElement>> opportunityRefs, eventRefs, communityRefs, noRefs;
 		readonly HashSet<string> tokens = new HashSet<string>();
-		readonly List<string> resetRequests = new List<string>();
 		readonly object gate = new object();
 
 		public Server(int port, string root = null)
@@ -167,8 +166,6 @@ namespace Backend
 				Reply(res, 400, w => Detail(w, "No account with this e-mail."));
 				return;
 			}
-			lock (gate)
-				resetRequests.Add(email);
 			Console.WriteLine("Password reset requested for " + email);
 			Reply(res, 200, w => Detail(w, "Password reset e-mail has been sent."));
 		}
@@ -250,16 +247,7 @@ namespace Backend
 
 		static string ContentType(string extension)
 		{
-			switch (extension.ToLowerInvariant())
-			{
-				case ".png": return "image/png";
-				case ".jpg": case ".jpeg": return "image/jpeg";
-				case ".gif": return "image/gif";
-				case ".json": return "application/json";
-				case ".html": return "text/html";
-				case ".txt": return "text/plain";
-				default: return "application/octet-stream";
-			}
+			return extension.ToLowerInvariant() == ".png" ? "image/png" : "application/octet-stream";
 		}
 
 		bool CsrfOk(HttpListenerRequest req)

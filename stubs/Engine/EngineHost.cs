@@ -32,7 +32,7 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal object waitFor;
 		internal int yieldFrame;
 		internal bool finished;
@@ -188,8 +188,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine { owner = owner };
-			c.stack.Push(routine);
+			var c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			Resume(c);
 			return c;
@@ -212,35 +211,19 @@ namespace UnityEngine
 			if (w == null) return c.yieldFrame < Time.frameCount;
 			if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
-			if (w is Coroutine) return ((Coroutine)w).finished;
 			return c.yieldFrame < Time.frameCount;
 		}
 
 		static void Resume(Coroutine c)
 		{
-			while (!c.finished)
-			{
-				if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { Finish(c); return; }
-				IEnumerator top = c.stack.Peek();
-				bool more;
-				try { more = top.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e); Finish(c); return; }
-				if (!more)
-				{
-					c.stack.Pop();
-					if (c.stack.Count == 0) Finish(c);
-					continue;
-				}
-				object w = top.Current;
-				if (w is IEnumerator && !(w is CustomYieldInstruction))
-				{
-					c.stack.Push((IEnumerator)w);
-					continue;
-				}
-				c.waitFor = w;
-				c.yieldFrame = Time.frameCount + (w is WaitForEndOfFrame && inEndOfFrame ? 1 : 0);
-				return;
-			}
+			if (c.finished) return;
+			if (c.owner.destroyed || !c.owner.gameObject.activeInHierarchy) { Finish(c); return; }
+			bool more;
+			try { more = c.routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e); more = false; }
+			if (!more) { Finish(c); return; }
+			c.waitFor = c.routine.Current;
+			c.yieldFrame = Time.frameCount + (c.waitFor is WaitForEndOfFrame && inEndOfFrame ? 1 : 0);
 		}
 
 		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
@@ -302,6 +285,5 @@ namespace UnityEngine
 			c.destroyed = true;
 		}
 
-		internal static IEnumerable<MonoBehaviour> Behaviours { get { return behaviours.Where(b => !b.destroyed); } }
 	}
 }

@@ -175,7 +175,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-	public class UnityWebRequest : IDisposable
+	public class UnityWebRequest
 	{
 		readonly string url, method;
 		readonly byte[] body;
@@ -204,9 +204,6 @@ namespace UnityEngine.Networking
 			return new AsyncOperation { done = () => transfer.isDone };
 		}
 
-		public bool isDone { get { return transfer != null && transfer.isDone; } }
 		public string error { get { return transfer == null ? null : transfer.error; } }
-
-		public void Dispose() { if (transfer != null) transfer.Cancel(); }
 	}
 }

@@ -54,11 +54,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original); }
 
 		public static void Destroy(Object obj) { EngineHost.ScheduleDestroy(obj); }
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return EngineHost.Behaviours.OfType<T>().FirstOrDefault(b => ((Component)(Object)b).gameObject.activeInHierarchy);
-		}
 	}
 
 	public sealed class GameObject : Object
@@ -66,8 +61,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isAsset;
 		bool m_Active = true;
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
@@ -203,8 +196,6 @@ namespace UnityEngine
 			set { m_LocalPosition = m_Parent == null ? value : value - m_Parent.position; }
 		}
 
-		public int childCount { get { return children.Count; } }
-
 		public Transform GetChild(int index) { return children[index]; }
 
 		public void SetParent(Transform parent) { SetParent(parent, true); }
@@ -240,8 +231,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-
-		public Transform Find(string name) { return FindChild(name); }
 
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 	}
@@ -295,8 +284,6 @@ namespace UnityEngine
 			var m = GetType().GetMethod(methodName, EngineHost.AnyInstance, null, Type.EmptyTypes, null);
 			return EngineHost.StartCoroutine(this, (IEnumerator)m.Invoke(this, null));
 		}
-
-		public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
 
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
