@@ -111,6 +111,9 @@ namespace Player {
 			var parts = view.GetComponents<MonoBehaviour>().SelectMany(b => b.GetType().GetFields()
 				.Where(f => f.FieldType == typeof(GameObject)).Select(f => f.GetValue(b))).ToList();
 			foreach (Transform child in view.transform) Walk(child, 1, parts);
+			// The side menu's AR object, which ARView switches on, stands for the camera screen.
+			GameObject ar = SideMenu.Instance.AR;
+			if (ar.activeInHierarchy) output.WriteLine("AR: " + string.Join(" ", ar.GetComponents<MonoBehaviour>().Select(b => b.GetType().Name)));
 		}
 
 		void Walk(Transform t, int depth, List<object> parts) {

@@ -210,7 +210,10 @@ public class CommunityView : IxviVioView
     void CreateScroll()
     {
         int i = 0;
-        // Items already in the layout are not removed, so each call adds another copy of the list.
+        // Items from an earlier call are removed first, so the list is shown once.
+        foreach (Transform child in layout.transform)
+            if (child.GetComponent<CommunityItem>() != null)
+                Destroy(child.gameObject);
         foreach (Community community in communitiesList)
         {
             GameObject item = Instantiate(communityItem);

@@ -82,6 +82,18 @@ public class CompaniesView : IxviVioView
 	/// </summary>
 	private void Init(){
 		
+		// What an earlier call built is removed first, and the list starts again at page 1.
+		foreach (Transform child in carouselLayout)
+			if(child.GetComponent<CarouselItem>() != null) GameObject.Destroy(child.gameObject);
+		foreach (Transform child in countriesLayout)
+			if(child.GetComponent<DropDownItem>() != null) GameObject.Destroy(child.gameObject);
+		foreach (Transform child in countriesLayoutNewOpportunity)
+			if(child.GetComponent<DropDownItem>() != null) GameObject.Destroy(child.gameObject);
+		foreach (Transform child in sectorsLayout)
+			if(child.GetComponent<DropDownItem>() != null) GameObject.Destroy(child.gameObject);
+		clearLayout();
+		currentPage = 1;
+		cont = 0;
 		selectedCountry = -1;
 		selectedSector = -1;
         			

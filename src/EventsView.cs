@@ -65,6 +65,16 @@ public class EventsView : IxviVioView {
 
 	void Init()
 	{
+		// What an earlier call built is removed first, and the list starts again at page 1.
+		foreach (Transform child in carouselLayout)
+			if (child.GetComponent<CarouselItem>() != null) Destroy(child.gameObject);
+		foreach (Transform child in countriesLayout)
+			if (child.GetComponent<DropDownItem>() != null) Destroy(child.gameObject);
+		foreach (Transform child in countriesLayoutNewOpportunity)
+			if (child.GetComponent<DropDownItem>() != null) Destroy(child.gameObject);
+		clearLayout();
+		currentPage = 1;
+		cont = 0;
 		selectedCountry = -1;
 		filteredList = new ArrayList();
 		auxList = new ArrayList();
@@ -108,8 +118,6 @@ public class EventsView : IxviVioView {
         // still running.
         if (!loader.activeSelf)
         {
-            // Init creates another full set of country items on every call without removing the
-            // earlier ones.
             Init();
         }
     }

@@ -97,6 +97,16 @@ public class OportunitiesView : IxviVio.IxviVioView {
 	}
 	private void Init()
 	{
+		// What an earlier call built is removed first, and the list starts again at page 1.
+		foreach (Transform child in carouselLayout)
+			if (child.GetComponent<CarouselItem> () != null) Destroy (child.gameObject);
+		foreach (Transform child in countriesLayout)
+			if (child.GetComponent<DropDownItem> () != null) Destroy (child.gameObject);
+		foreach (Transform child in countriesLayoutNewOpportunity)
+			if (child.GetComponent<DropDownItem> () != null) Destroy (child.gameObject);
+		clearLayout ();
+		currentPage = 1;
+		this.cont = 0;
 		selectedCountry = -1;
 		filteredList = new ArrayList ();
 		auxList = new ArrayList ();

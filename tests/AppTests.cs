@@ -129,7 +129,10 @@ namespace Tests
 		public void CommunitiesAreListedInReverseServerOrderWithAtMostThreeMembers()
 		{
 			StartApp();
-			CommunityItem[] items = Items(Open<CommunityView>("CommunityView"));
+			Open<CommunityView>("CommunityView");
+			// Guards a mended fault: the reload when the menu closed added a second set of cards.
+			MenuInAndOut("CommunityView");
+			CommunityItem[] items = Items((CommunityView)Top);
 			Assert.Equal(new[] { "Digital Founders", "Atlantic Traders", "Retail Innovators", "Clean Energy Circle", "Agrifood Network" },
 				items.Select(i => i.title.text));
 			Assert.Equal(new[] { "Sam Okafor", "Eva Jansen", "Luis Vega" }, Members(items[0]));

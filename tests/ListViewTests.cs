@@ -95,16 +95,23 @@ namespace Tests
 		[InlineData("OportunitiesView", "Mentors for young founders|Local guides for coastal tours|Software developers for farm sensors|Fresh produce growers wanted|Trainers for welding courses|Pilot farms for smart irrigation|Supplier of organic fertiliser wanted")]
 		[InlineData("CompaniesView", "Costa Retail|Campus Forward|Medina Consulting|Sol y Mar Hoteles|Huerta Digital|Greenfield Growers")]
 		[InlineData("EventsView", "Fresh Food Retail Day|Coastal Tourism Congress|Agritech Demo Day|Skills for Industry|Organic Farming Forum")]
-		public void SecondVisitShowsTheCachedListAndFiltersIt(string view, string spain)
+		public void SecondVisitFromTheMenuShowsTheCachedListsOnceAndFiltersThem(string view, string spain)
 		{
 			dynamic first = OpenView(view);
 			List<string> page1 = Titles(first.listLayout);
 			Server.Dispose();
-			// With the backend gone only the stored lists can fill the second visit.
-			dynamic v = OpenView(view);
+			// With the backend gone only the stored lists can fill the second visit. It loads
+			// before the menu has slid out, so closing the menu runs Init again.
+			MenuInAndOut(view);
+			dynamic v = Top;
 			Assert.NotSame(first, v);
 			Transform list = v.listLayout;
 			Assert.Equal(page1, Titles(list));
+			// Guards a mended fault: the re-run added a second set of cards and dropdown entries.
+			Transform carousel = v.carouselLayout;
+			Assert.Equal(carousel.parent.GetComponent<IxviVioPaginatedScroll>().NumPages, Texts<CarouselItem>(carousel, i => i.title).Count);
+			foreach (Transform countries in new Transform[] { v.countriesLayout, v.countriesLayoutNewOpportunity })
+				Assert.Equal(CountryArrays.Names.Length, Texts<DropDownItem>(countries, i => i.country).Count);
 
 			// Guards a mended fault: auxList was set only on the download path, so filtering or
 			// resetting a cached list showed no results.
@@ -116,6 +123,9 @@ namespace Tests
 			Step();
 			Assert.Equal(spain.Split('|'), Titles(list));
 			Assert.False(v.pagesBar.activeSelf);
+			// Guards a mended fault: the re-run paged on from the filtered list's index.
+			MenuInAndOut();
+			Assert.Equal(page1, Titles(list));
 
 			v.resetFilters();
 			Step();

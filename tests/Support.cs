@@ -124,6 +124,22 @@ namespace Tests
 			return (T)Top;
 		}
 
+		/// <summary>
+		/// Slides the side menu in, then out through openView when a view is named, and waits for
+		/// the reload that the open list view starts once the menu has closed.
+		/// </summary>
+		protected void MenuInAndOut(string view = null)
+		{
+			SideMenu menu = SideMenu.Instance;
+			menu.ShowMenu();
+			StepUntil(() => menu.closeButton.gameObject.activeSelf);
+			if (view != null) menu.openView(view);
+			else menu.HideMenu();
+			StepUntil(() => !menu.closeButton.gameObject.activeSelf);
+			Step(2);
+			StepUntil(() => !ServerProtocol.Instance.loadingBG.activeSelf);
+		}
+
 		/// <summary>The text of the named field of each item under a layout, in order.</summary>
 		protected static List<string> Texts<T>(Transform layout, Func<T, UnityEngine.UI.Text> field) where T : Component
 		{
