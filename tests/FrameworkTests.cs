@@ -85,9 +85,12 @@ namespace Tests
 		[Fact]
 		public void PoFileGivesSingleAndMultiLineEntriesFirstDuplicateWins()
 		{
-			WriteLanguage("de_DE", "msgid \"\"\nmsgstr \"\"\n\"Language: de_DE\\n\"\n\nmsgid \"Hello\"\nmsgstr \"Hallo\"\n\nmsgid \"Hello\"\nmsgstr \"Servus\"\n\n" +
-				"msgid \"\"\n\"Two \"\n\"lines\"\nmsgstr \"\"\n\"Zwei \"\n\"Zeilen \\\"hier\\\"\\n\"\n\nmsgid \"Untranslated\"\nmsgstr \"\"\n");
+			// Guards a mended slip: the header's text led the next multi-line msgstr, and an
+			// untranslated msgid led the next multi-line msgid.
+			WriteLanguage("de_DE", "msgid \"\"\nmsgstr \"\"\n\"Language: de_DE\\n\"\n\nmsgid \"Welcome\"\nmsgstr \"\"\n\"Willkommen\"\n\nmsgid \"Untranslated\"\nmsgstr \"\"\n\n" +
+				"msgid \"\"\n\"Two \"\n\"lines\"\nmsgstr \"\"\n\"Zwei \"\n\"Zeilen \\\"hier\\\"\\n\"\n\nmsgid \"Hello\"\nmsgstr \"Hallo\"\n\nmsgid \"Hello\"\nmsgstr \"Servus\"\n");
 			Assert.True(Language.Instance.LoadLanguage("de_DE"));
+			Assert.Equal("Willkommen", Language.Instance.Translate("Welcome"));
 			Assert.Equal("Hallo", Language.Instance.Translate("Hello"));
 			Assert.Equal("Zwei Zeilen \"hier\"\n", Language.Instance.Translate("Two lines"));
 			Assert.Equal("Untranslated", Language.Instance.Translate("Untranslated"));

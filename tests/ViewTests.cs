@@ -93,7 +93,8 @@ namespace Tests
 				for (int i = 0; i < 5; i++)
 					view.Buttons[i] = new IxviVioViewAction { Button = Child<Button>(content, "button" + i), View = targets[i], OpenMode = modes[i] };
 			});
-			IxviVioView menu = manager.CreateView("Menu");
+			IxviVioView home = manager.CreateView("A");
+			IxviVioView menu = home.CreateView("Menu", home);
 			Step();
 			Func<int, Button> button = i => menu.Buttons[i].Button;
 
@@ -109,8 +110,10 @@ namespace Tests
 			button(3).onClick.Invoke();
 			Step();
 			Assert.True(menu == null);
-			Assert.Single(manager.Childs);
-			Assert.Equal("A(Clone)", manager.Childs[0].name);
+			// Guards a mended slip: the parent was shown again under the view that took this one's place.
+			Assert.False(home.Show);
+			Assert.Single(home.Childs);
+			Assert.Equal("A(Clone)", home.Childs[0].name);
 
 			IxviVioView second = manager.CreateView("Menu");
 			Step();

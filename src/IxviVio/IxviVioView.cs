@@ -86,8 +86,8 @@ namespace IxviVio {
 								case OPENVIEW_MODES.DESTROY_CURRENT:
 									// The new view is attached to this view's parent, taking this
 									// view's place.
-									CreateView(B2.View,Parent);
 									Delete();	
+									CreateView(B2.View,Parent);
 									break;
 								case OPENVIEW_MODES.SHOW_BOTH:
 									// HideParent false keeps this view visible under the new one.

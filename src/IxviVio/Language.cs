@@ -125,11 +125,13 @@ namespace IxviVio
 				// appended to msgid.
 				if (line.StartsWith("msgid \"\"")) {
 					readingmsgid = false;
+					msgid = string.Empty;
 				}
 				else if (line.StartsWith("msgstr \"\"")) {
 					// `msgstr ""` starts a multi-line msgstr; while readingmsgid is true, quoted
 					// lines are appended to msgstr.
 					readingmsgid = true;
+					msgstr = string.Empty;
 				}
 				else {
 					if (line.StartsWith("\"")) {
