@@ -91,7 +91,9 @@ public class CommunityView : IxviVioView
                         if (temp["owner"] != null)
                         {
                             Member member = new Member();
-                            Hashtable auxMember = (Hashtable)temp["owner"];
+                            // An owner sent as a bare id, as the detail view allows, gives a member
+                            // with that id alone.
+                            Hashtable auxMember = temp["owner"] as Hashtable ?? new Hashtable { { "id", temp["owner"] } };
                             if (auxMember["name"] != null)
                                 member.name = auxMember["name"].ToString();
                             if (auxMember["photo"] != null)
@@ -185,8 +187,8 @@ public class CommunityView : IxviVioView
                         if (temp["stats_views"] != null)
                             communitiy.stats_views = (int)temp["stats_views"];
 
-                        // Communities without a members field keep lastMembers null, and
-                        // CreateScroll reads its Count.
+                        // Communities without a members field keep lastMembers null, which
+                        // CreateScroll shows as no members.
                         communitiesList.Add(communitiy);
                     }
                     ServerProtocol.Instance.listCommunities = communitiesList;
@@ -227,7 +229,7 @@ public class CommunityView : IxviVioView
             auxItem.description.text += community.description;
             auxItem.topics.text = community.topics_number.ToString() + " topics are being discussed in this community.";
             auxItem.remote.Load(ServerProtocol.urlBase + community.photo);
-            int membersCount = community.lastMembers.Count;
+            int membersCount = community.lastMembers != null ? community.lastMembers.Count : 0;
             // The item prefab provides three member slots.
             if (membersCount > 3)
                 membersCount = 3;
@@ -238,7 +240,7 @@ public class CommunityView : IxviVioView
                 auxItem.latestMembersText[j].text = member.member.name;
                 auxItem.remoteMembers[j].Load(ServerProtocol.urlBase + member.member.photo);
             }
-            auxItem.createdByText.text = "<color=#D3B977FF>Created by: </color>" + community.owner.name + "\n <color=#D3B977FF>Created by: </color>" + "\n <color=#D3B977FF>on: </color>";
+            auxItem.createdByText.text = "<color=#D3B977FF>Created by: </color>" + (community.owner != null ? community.owner.name : string.Empty) + "\n <color=#D3B977FF>on: </color>" + community.createdDate;
 
             // Index i pairs this Community with its raw entry in list.
             Hashtable hashtable = (Hashtable)list[i];

@@ -244,7 +244,9 @@ public class CompaniesView : IxviVioView
 	            list = (ArrayList)JSON.JsonDecode(w.text);	
 				ServerProtocol.Instance.listCompaniesRecommended = list;
 				PlayerPrefs.SetString("CompaniesRecommended",JSON.JsonEncode(list));
-	        }
+	        }else{
+				list = new ArrayList();
+			}
 		}		
 				
 			((IxviVioPaginatedScroll)carouselLayout.parent.GetComponent<IxviVioPaginatedScroll>()).NumPages = list.Count;
@@ -260,7 +262,8 @@ public class CompaniesView : IxviVioView
 					// Country is stored as an abbreviation; its position in Abbreviations is used
 					// as the index into Names, so both arrays must keep the same order.
 					int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations,item["country"].ToString());
-					obj.GetComponent<CarouselItem>().location.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
+					if(countryIndex >= 0)
+						obj.GetComponent<CarouselItem>().location.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
 				}
 				if(item["cover"] != null){
 					obj.GetComponent<CarouselItem>().image.Load(ServerProtocol.urlBase + item["cover"].ToString());
@@ -313,7 +316,9 @@ public class CompaniesView : IxviVioView
 				PlayerPrefs.SetString("CompaniesAll",JSON.JsonEncode(listAll));
 				// Records the day of the save as a short date string alongside the cached list.
 				PlayerPrefs.SetString("CompaniesLastSaved",System.DateTime.Today.ToShortDateString());
-	        }		
+	        }else{
+				listAll = new ArrayList();
+			}
 						
 		}
 		
@@ -353,7 +358,8 @@ public class CompaniesView : IxviVioView
 					obj.GetComponent<ListItem>().title.text = (item["name"] != null)?item["name"].ToString():string.Empty;
 					if(item["city"] != null && item["country"] != null){
 						int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations,item["country"].ToString());
-						obj.GetComponent<ListItem>().company.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
+						if(countryIndex >= 0)
+							obj.GetComponent<ListItem>().company.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
 					}
 					if(item["photo"] != null){
 						obj.GetComponent<ListItem>().image.Load(ServerProtocol.urlBase + item["photo"].ToString());
@@ -414,7 +420,8 @@ public class CompaniesView : IxviVioView
 					obj.GetComponent<ListItem>().title.text = (item["name"] != null)?item["name"].ToString():string.Empty;
 					if(item["city"] != null && item["country"] != null){
 						int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations,item["country"].ToString());
-						obj.GetComponent<ListItem>().company.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
+						if(countryIndex >= 0)
+							obj.GetComponent<ListItem>().company.text = (item["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
 					}
 					if(item["photo"] != null){
 						obj.GetComponent<ListItem>().image.Load(ServerProtocol.urlBase + item["photo"].ToString());

@@ -115,9 +115,10 @@ public class CompanyDetailView : IxviVioView {
 		}
 		
 		if(data["city"] != null && data["country"] != null){
-			// Relies on Abbreviations and Names sharing one order, as in the list view.
+			// Relies on Abbreviations and Names sharing one order, as in the list view; an unknown
+			// code is shown as sent.
 			int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations,data["country"].ToString());
-			location.text = (data["city"].ToString() + ", " + CountryArrays.Names[countryIndex]);
+			location.text = (data["city"].ToString() + ", " + (countryIndex >= 0 ? CountryArrays.Names[countryIndex] : data["country"].ToString()));
 		}
 		
 		string sectorText = string.Empty;
@@ -158,10 +159,9 @@ public class CompanyDetailView : IxviVioView {
 				}
 			}
 		
-			// An empty list divides 0 by 0, giving NaN, and NaN fails every comparison below, so
-			// the star states stay as they were. Example: ratings 4, 5, 5 average 4.67 and round
+			// An empty list gives 0 and no star. Example: ratings 4, 5, 5 average 4.67 and round
 			// to 5 stars.
-			float averageRounded = Mathf.Round(((average) / (auxRatings.Count)));
+			float averageRounded = auxRatings.Count > 0 ? Mathf.Round(((average) / (auxRatings.Count))) : 0;
 			
 			print("average: " + averageRounded);
 			

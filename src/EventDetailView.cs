@@ -152,10 +152,9 @@ public class EventDetailView : IxviVioView {
 				}
 			}
 			
-			// With no ratings this is 0 / 0, NaN; NaN fails every comparison below, so the stars
-			// keep their previous state. Ratings 4, 5, 5 average 4.67, round to 5 and light all
-			// five stars.
-			float result = Mathf.Round(auxF / r.Count);
+			// With no ratings the mean is 0 and no star is lit. Ratings 4, 5, 5 average 4.67, round
+			// to 5 and light all five stars.
+			float result = r.Count > 0 ? Mathf.Round(auxF / r.Count) : 0f;
 			
 			print ("average: " + result);
 			if(result < 1f)

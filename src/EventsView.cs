@@ -209,10 +209,13 @@ public class EventsView : IxviVioView {
 				ServerProtocol.Instance.listEventsRecommended = list;
 				PlayerPrefs.SetString("EventsRecommended", JSON.JsonEncode(list));
 			}
+			else
+			{
+				list = new ArrayList();
+			}
 		}
 
-		// One carousel page per recommended event; list is read here even when the request failed
-		// and nothing was cached.
+		// One carousel page per recommended event; a failed request with nothing cached gives none.
 		carouselLayout.parent.GetComponent<IxviVioPaginatedScroll>().NumPages = list.Count;
 
 		foreach (Hashtable element in list)
@@ -224,10 +227,11 @@ public class EventsView : IxviVioView {
 			item.GetComponent<CarouselItem>().title.text = (element["title"] != null) ? element["title"].ToString() : string.Empty;
 			if (element["city"] != null && element["country"] != null)
 			{
-				// IndexOf returns -1 for a country code not in Abbreviations, and Names[-1] then
-				// throws, so every code sent by the server has to appear in that array.
+				// IndexOf returns -1 for a country code not in Abbreviations; the location is then
+				// left empty.
 				int index = System.Array.IndexOf(CountryArrays.Abbreviations, element["country"].ToString());
-				item.GetComponent<CarouselItem>().location.text = element["city"].ToString() + ", " + CountryArrays.Names[index];
+				if (index >= 0)
+					item.GetComponent<CarouselItem>().location.text = element["city"].ToString() + ", " + CountryArrays.Names[index];
 			}
 
 			if (element["photo"] != null)
@@ -278,6 +282,10 @@ public class EventsView : IxviVioView {
 				PlayerPrefs.SetString("EventsAll", JSON.JsonEncode(listAll));
 				PlayerPrefs.SetString("EventsLastSaved", DateTime.Today.ToShortDateString());
 			}
+			else
+			{
+				listAll = new ArrayList();
+			}
 		}
 
 		// auxList keeps the full sorted list so filters and resetFilters can restore it after
@@ -320,7 +328,8 @@ public class EventsView : IxviVioView {
 					if (element2["city"] != null && element2["country"] != null)
 					{
 						int index2 = System.Array.IndexOf(CountryArrays.Abbreviations, element2["country"].ToString());
-						item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
+						if (index2 >= 0)
+							item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
 					}
 					if (element2 ["photo"] != null) {
 						item2.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element2 ["photo"].ToString ());
@@ -368,7 +377,8 @@ public class EventsView : IxviVioView {
 					if (element2["city"] != null && element2["country"] != null)
 					{
 						int index2 = System.Array.IndexOf(CountryArrays.Abbreviations, element2["country"].ToString());
-						item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
+						if (index2 >= 0)
+							item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
 					}
 					if (element2 ["photo"] != null) {
 						item2.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element2 ["photo"].ToString ());
@@ -573,10 +583,10 @@ public class EventsView : IxviVioView {
 
 				foreach (Hashtable item in filteredList)
 				{
-					// organizerCompany is read without a null check; the plain "organizer" field
-					// is used only when the company has no name.
-					Hashtable organizerCompany = (Hashtable)item["organizerCompany"];
-					if (organizerCompany["name"] != null)
+					// The plain "organizer" field is used only when there is no company or it has
+					// no name.
+					Hashtable organizerCompany = item["organizerCompany"] as Hashtable;
+					if (organizerCompany != null && organizerCompany["name"] != null)
 					{
 						if (organizerCompany["name"].ToString().ToLower().Contains(organizer))
 						{
@@ -600,9 +610,7 @@ public class EventsView : IxviVioView {
 
 				foreach (Hashtable attendee in filteredList)
 				{
-					// A title that is missing throws here, unlike the other filters, which skip
-					// null fields.
-					if (attendee["title"].ToString().ToLower().Contains(title))
+					if (attendee["title"] != null && attendee["title"].ToString().ToLower().Contains(title))
 					{
 						tempList.Add(attendee);
 					}

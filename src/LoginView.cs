@@ -66,8 +66,10 @@ public class LoginView : IxviVioView {
 
 		Dictionary<string, string> dict = www.responseHeaders;
 		print ("HEADERS: ");
-		// The indexer throws KeyNotFoundException if the response has no Set-Cookie header.
-		setCookie = dict["SET-COOKIE"];
+		// Without a Set-Cookie header the cookie that was sent stays in use; with neither, as on a
+		// first launch offline, there is no token to take.
+		if (!dict.TryGetValue ("SET-COOKIE", out setCookie) && !headers.TryGetValue ("Cookie", out setCookie))
+			yield break;
 		ServerProtocol.Instance.setCookie = setCookie;
 
 		// Splits the Set-Cookie value on ';' and keeps the last part that mentions csrftoken.
@@ -80,14 +82,14 @@ public class LoginView : IxviVioView {
 		}
 
 		string[] altr = csrftoken.Split ("=" [0]);
-		// Takes the text after the first '='; a cookie with no csrftoken part leaves an empty
-		// string and this index throws.
-		csrftoken = altr [1];
+		// Takes the text after the first '='; a cookie with no csrftoken part gives an empty token.
+		csrftoken = altr.Length > 1 ? altr [1] : string.Empty;
 		ServerProtocol.Instance.csrftoken = csrftoken;
 
-		// A csrftoken equal to the one saved at the last run counts as an active session and opens
-		// the main view without asking for credentials.
-		if (loginToken == csrftoken)
+		// The main view opens without asking for credentials only when the token saved at the last
+		// run is back and the server answers with the user logged in on it.
+		Hashtable user = JSON.JsonDecode (www.text) as Hashtable;
+		if (loginToken == csrftoken && user != null && user ["id"] != null)
         {
             topBarLine.SetActive(true);
             topBarMenuIcon.SetActive(true);
@@ -211,6 +213,7 @@ public class LoginView : IxviVioView {
 				print(www);
 				ActivateDontWorry(true);
 			}
+			www.Dispose();
 		}
 	}
 

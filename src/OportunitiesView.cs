@@ -242,7 +242,8 @@ public class OportunitiesView : IxviVio.IxviVioView {
 				if(data ["city"]!=null && data ["country"]!=null)
 				{
 					int index=Array.IndexOf(CountryArrays.Abbreviations,data["country"].ToString());
-					item.GetComponent<CarouselItem> ().location.text= data ["city"].ToString () + ", "+CountryArrays.Names[index];
+					if(index>=0)
+						item.GetComponent<CarouselItem> ().location.text= data ["city"].ToString () + ", "+CountryArrays.Names[index];
 				}
 						if (data ["photo"] != null) {
 								item.GetComponent<CarouselItem> ().image.Load (ServerProtocol.urlBase + data ["photo"].ToString ());
@@ -278,6 +279,8 @@ public class OportunitiesView : IxviVio.IxviVioView {
 				ServerProtocol.Instance.listOpportunitiesAll = listAll;
 				PlayerPrefs.SetString ("OpportunitiesAll", IxviVio.JSON.JsonEncode (listAll));
 				PlayerPrefs.SetString ("OpportunitiesLastSaved", System.DateTime.Today.ToShortDateString());
+			} else {
+				listAll = new ArrayList ();
 			}
 		}
 		// auxList keeps the full sorted list that filtering and reset start from, downloaded or
@@ -359,7 +362,8 @@ public class OportunitiesView : IxviVio.IxviVioView {
 					if(data ["city"]!=null && data ["country"]!=null)
 					{
 						int index=Array.IndexOf(CountryArrays.Abbreviations,data["country"].ToString());
-						item.GetComponent<ListItem> ().location.text = data ["city"].ToString () +", "+ CountryArrays.Names[index];
+						if(index>=0)
+							item.GetComponent<ListItem> ().location.text = data ["city"].ToString () +", "+ CountryArrays.Names[index];
 					}
 					if (data ["photo"] != null) {
 						item.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + data["photo"].ToString ());
@@ -560,7 +564,7 @@ public class OportunitiesView : IxviVio.IxviVioView {
 				string title=titleInput.text.ToLower();
 				ArrayList aux=new ArrayList();
 				foreach(Hashtable data in filteredList){
-					if(data["title"].ToString().ToLower().Contains(title))
+					if(data["title"]!=null && data["title"].ToString().ToLower().Contains(title))
 					{
 						aux.Add(data);
 					}

@@ -107,7 +107,7 @@ public class OpportunityDetailView : IxviVio.IxviVioView {
 		if(data ["city"]!=null && data ["country"]!=null)
 		{
 			int index=Array.IndexOf(CountryArrays.Abbreviations,data["country"].ToString());
-			location.text = data ["city"].ToString () + ", "+CountryArrays.Names[index];
+			location.text = data ["city"].ToString () + ", "+(index>=0 ? CountryArrays.Names[index] : data["country"].ToString());
 		}
 		// A missing deadline is shown as open-ended.
 		deadline.text = data ["deadline"] != null ? "Deadline: " + data ["deadline"].ToString () : "Deadline: open-ended";
@@ -131,7 +131,7 @@ public class OpportunityDetailView : IxviVio.IxviVioView {
 			}
 			// The mean is rounded to whole stars: ratings 4, 5 and 5 sum to 14, and 14 / 3 = 4.67
 			// rounds to 5.
-			float mean=Mathf.Round(avg/r.Count);
+			float mean=r.Count>0 ? Mathf.Round(avg/r.Count) : 0;
 
 			print("average: "+mean);
 

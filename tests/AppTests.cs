@@ -39,16 +39,39 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AFreshInstallStaysOnLoginAndTheNextStartWithItsSessionOpensOpportunities()
+		public void AFreshInstallStaysOnLoginAndOnlyAStartAfterLoggingInOpensOpportunities()
 		{
 			StartOnLogin();
 			Step(3);
 			Assert.IsType<LoginView>(Top);
 			Assert.Equal(ServerProtocol.Instance.csrftoken, PlayerPrefs.GetString("LoginToken"));
 
+			// Guards a mended fault: the saved token alone, with nobody logged in on it, skipped the login.
+			EngineHost.Reset();
+			LoginView login = StartOnLogin();
+			Step(3);
+			Assert.Same(login, Top);
+			login.email.text = "demo@example.com";
+			login.password.text = "demo1234";
+			login.loginAction();
+			StepUntil(() => Top is OportunitiesView);
+
 			Restart();
 			StepUntil(() => Top is OportunitiesView);
 			Assert.Single(IxviVioViewManager.Instance.Childs);
+		}
+
+		[Fact]
+		public void WithTheServerDownTheSavedCookieStaysInUse()
+		{
+			PlayerPrefs.SetString("LoginCookie", "csrftoken=saved1; Path=/");
+			PlayerPrefs.SetString("LoginToken", "saved1");
+			Server.Dispose();
+			StartApp();
+			// Guards a mended fault: a response without Set-Cookie ended the check with an exception.
+			StepUntil(() => ServerProtocol.Instance.csrftoken == "saved1");
+			Step(3);
+			Assert.IsType<LoginView>(Top);
 		}
 
 		[Fact]
@@ -137,6 +160,8 @@ namespace Tests
 				items.Select(i => i.title.text));
 			Assert.Equal(new[] { "Sam Okafor", "Eva Jansen", "Luis Vega" }, Members(items[0]));
 			Assert.Equal(new[] { "Lea Dubois", "Ana Ruiz" }, Members(items[2]));
+			// Guards mended faults: an owner sent as a bare id, or no members field, stopped the list.
+			Assert.Empty(Members(items[3]));
 			Assert.Contains("Lea Dubois", items[2].createdByText.text);
 		}
 

@@ -133,6 +133,30 @@ namespace Tests
 			Assert.True(v.nextButton.activeSelf);
 		}
 
+		[Theory]
+		[InlineData("OportunitiesView")]
+		[InlineData("CompaniesView")]
+		[InlineData("EventsView")]
+		public void WithTheServerDownAndNothingStoredTheListIsEmpty(string view)
+		{
+			Server.Dispose();
+			// Guards a mended fault: a failed request left the list null and the loader up.
+			dynamic v = OpenView(view);
+			Assert.Empty(Titles(v.listLayout));
+			Assert.True(v.noResults.activeSelf);
+		}
+
+		[Fact]
+		public void AnOpportunityInACountryOutsideTheTableIsListedAndOpensWithItsCode()
+		{
+			OportunitiesView v = OpenView("OportunitiesView");
+			v.nextPage();
+			Step();
+			PickItem(v.listLayout, "Translators for a travel magazine");
+			Step();
+			Assert.Equal("Pristina, XK", Field<Text>(Top, "location").text);
+		}
+
 		[Fact]
 		public void OpportunityCityMatchesWholeIgnoringCaseCompanyAndTitleAnyPart()
 		{
@@ -183,6 +207,11 @@ namespace Tests
 			v.apllyFilters();
 			Step();
 			Assert.Equal(new[] { "Fresh Food Retail Day" }, Titles(v.listLayout));
+			// Guards a mended fault: an event without an organizer company stopped the filter.
+			v.organizerInput.text = "Harbour Bank Events Team";
+			v.apllyFilters();
+			Step();
+			Assert.Equal(new[] { "Export Finance Breakfast" }, Titles(v.listLayout));
 
 			v.organizerInput.text = "";
 			v.sectorInput.text = "agriculture";

@@ -20,12 +20,13 @@ namespace Backend
 		const int CookieAge = 31449600;
 
 		readonly HttpListener listener = new HttpListener();
-		readonly string media, tokenFile;
+		readonly string media, tokenFile, sessionFile;
 		readonly JsonElement data;
 		readonly Dictionary<int, JsonElement> users = new Dictionary<int, JsonElement>();
 		readonly Dictionary<int, JsonElement> companies = new Dictionary<int, JsonElement>();
 		readonly Dictionary<string, Dictionary<int, JsonElement>> opportunityRefs, eventRefs, communityRefs, noRefs;
 		readonly HashSet<string> tokens = new HashSet<string>();
+		readonly Dictionary<string, int> sessions = new Dictionary<string, int>();
 		readonly object gate = new object();
 
 		public Server(int port, string root = null)
@@ -33,6 +34,7 @@ namespace Backend
 			root = root ?? AppContext.BaseDirectory;
 			media = Path.GetFullPath(Path.Combine(root, "media")) + Path.DirectorySeparatorChar;
 			tokenFile = Path.Combine(root, "tokens.txt");
+			sessionFile = Path.Combine(root, "sessions.txt");
 			using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "data.json"))))
 				data = doc.RootElement.Clone();
 			foreach (JsonElement u in data.GetProperty("users").EnumerateArray())
@@ -45,6 +47,9 @@ namespace Backend
 			noRefs = new Dictionary<string, Dictionary<int, JsonElement>>();
 			if (File.Exists(tokenFile))
 				tokens.UnionWith(File.ReadAllLines(tokenFile).Where(l => l.Length > 0));
+			if (File.Exists(sessionFile))
+				foreach (string[] s in File.ReadAllLines(sessionFile).Select(l => l.Split(' ')).Where(s => s.Length == 2))
+					sessions[s[0]] = int.Parse(s[1]);
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		}
 
@@ -115,8 +120,10 @@ namespace Backend
 		void GetUserLogged(HttpListenerRequest req, HttpListenerResponse res)
 		{
 			string token = Cookie(req, "csrftoken");
+			int user;
 			lock (gate)
 			{
+				sessions.TryGetValue(token ?? "", out user);
 				if (token == null || !tokens.Contains(token))
 				{
 					token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
@@ -126,7 +133,17 @@ namespace Backend
 			}
 			string expires = DateTime.UtcNow.AddSeconds(CookieAge).ToString("R", CultureInfo.InvariantCulture);
 			res.AppendHeader("Set-Cookie", "csrftoken=" + token + "; expires=" + expires + "; Max-Age=" + CookieAge + "; Path=/");
-			Reply(res, 200, w => { w.WriteStartObject(); w.WriteEndObject(); });
+			// The user logged in with this token, or an empty object when there is none.
+			Reply(res, 200, w =>
+			{
+				if (users.ContainsKey(user))
+					users[user].WriteTo(w);
+				else
+				{
+					w.WriteStartObject();
+					w.WriteEndObject();
+				}
+			});
 		}
 
 		void Login(HttpListenerRequest req, HttpListenerResponse res, string body)
@@ -147,7 +164,14 @@ namespace Backend
 				Reply(res, 400, w => Detail(w, "Unable to log in with provided credentials."));
 				return;
 			}
-			JsonElement user = users[account.Value.GetProperty("user").GetInt32()];
+			int id = account.Value.GetProperty("user").GetInt32();
+			JsonElement user = users[id];
+			lock (gate)
+			{
+				string token = Cookie(req, "csrftoken");
+				sessions[token] = id;
+				File.AppendAllText(sessionFile, token + " " + id + "\n");
+			}
 			Reply(res, 200, w =>
 			{
 				w.WriteStartObject();

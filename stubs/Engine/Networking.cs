@@ -175,7 +175,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		readonly string url, method;
 		readonly byte[] body;
@@ -205,5 +205,7 @@ namespace UnityEngine.Networking
 		}
 
 		public string error { get { return transfer == null ? null : transfer.error; } }
+
+		public void Dispose() { if (transfer != null) transfer.Cancel(); }
 	}
 }
