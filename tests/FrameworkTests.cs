@@ -82,13 +82,15 @@ namespace Tests
 			base.Dispose();
 		}
 
-		[Fact]
-		public void PoFileGivesSingleAndMultiLineEntriesFirstDuplicateWins()
+		[Theory]
+		[InlineData("\n")]
+		[InlineData("\r\n")]
+		public void PoFileGivesSingleAndMultiLineEntriesFirstDuplicateWins(string lineEnd)
 		{
 			// Guards a mended slip: the header's text led the next multi-line msgstr, and an
 			// untranslated msgid led the next multi-line msgid.
-			WriteLanguage("de_DE", "msgid \"\"\nmsgstr \"\"\n\"Language: de_DE\\n\"\n\nmsgid \"Welcome\"\nmsgstr \"\"\n\"Willkommen\"\n\nmsgid \"Untranslated\"\nmsgstr \"\"\n\n" +
-				"msgid \"\"\n\"Two \"\n\"lines\"\nmsgstr \"\"\n\"Zwei \"\n\"Zeilen \\\"hier\\\"\\n\"\n\nmsgid \"Hello\"\nmsgstr \"Hallo\"\n\nmsgid \"Hello\"\nmsgstr \"Servus\"\n");
+			WriteLanguage("de_DE", ("msgid \"\"\nmsgstr \"\"\n\"Language: de_DE\\n\"\n\nmsgid \"Welcome\"\nmsgstr \"\"\n\"Willkommen\"\n\nmsgid \"Untranslated\"\nmsgstr \"\"\n\n" +
+				"msgid \"\"\n\"Two \"\n\"lines\"\nmsgstr \"\"\n\"Zwei \"\n\"Zeilen \\\"hier\\\"\\n\"\n\nmsgid \"Hello\"\nmsgstr \"Hallo\"\n\nmsgid \"Hello\"\nmsgstr \"Servus\"\n").Replace("\n", lineEnd));
 			Assert.True(Language.Instance.LoadLanguage("de_DE"));
 			Assert.Equal("Willkommen", Language.Instance.Translate("Welcome"));
 			Assert.Equal("Hallo", Language.Instance.Translate("Hello"));

@@ -78,15 +78,32 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BytesThatAreNoImageAreNeitherShownNorCached()
+		public void BytesThatAreNoImageAreNeitherShownNorCachedButReported()
 		{
 			string url = Url + "backend/api/locationEbooks/?format=json";
-			IxviVioRemoteTexture texture = NewTexture();
+			IxviVioRemoteTexture texture = NewTexture(), forced = NewTexture();
 			texture.Load(url);
-			StepFor(1);
+			forced.LoadForceCache(url);
+			StepUntil(() => texture.Status != IxviVioRemoteTextureBase.LOAD_STATUS.LOADING && forced.Status != IxviVioRemoteTextureBase.LOAD_STATUS.LOADING);
 			Assert.Null(texture.Image);
-			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.LOADING, texture.Status);
+			Assert.Null(forced.Image);
+			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.ERROR, texture.Status);
+			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.ERROR, forced.Status);
 			Assert.False(File.Exists(Cached(url, ".image")));
+		}
+
+		[Fact]
+		public void CacheThatCannotBeWrittenIsReportedAsAnError()
+		{
+			string[] urls = { Url + "uploads/photo_a.png", Url + "uploads/photo_b.png" };
+			int errors = 0;
+			foreach (string url in urls) Directory.CreateDirectory(Cached(url, ".image"));
+			IxviVioRemoteTexture texture = NewTexture(), forced = NewTexture();
+			texture.Load(urls[0], null, (c, m) => errors++);
+			forced.LoadForceCache(urls[1], null, (c, m) => errors++);
+			StepUntil(() => errors == 2);
+			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.ERROR, texture.Status);
+			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.ERROR, forced.Status);
 		}
 
 		[Fact]
@@ -120,6 +137,15 @@ namespace Tests
 			StepUntil(() => paused.Status == IxviVioRemoteTextureBase.LOAD_STATUS.LOADED);
 			Assert.Equal(120, paused.Image.width);
 
+			IxviVioRemoteTexture resumed = NewTexture();
+			Step();
+			resumed.UseCache = false;
+			resumed.Load(Url + "uploads/photo_a.png");
+			resumed.Pause();
+			resumed.Resume();
+			StepUntil(() => resumed.Status != IxviVioRemoteTextureBase.LOAD_STATUS.LOADING);
+			Assert.Equal(IxviVioRemoteTextureBase.LOAD_STATUS.LOADED, resumed.Status);
+
 			stopped.UseCache = false;
 			bool failed = false;
 			stopped.Load(Url + "uploads/photo_b.png", null, (c, m) => failed = true);
@@ -131,7 +157,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void RemoteAssetBundleIsInstantiatedWithItsScale()
+		public void RemoteAssetBundleIsInstantiatedWithItsScaleAlsoAfterPauseAndResume()
 		{
 			var go = new GameObject("model");
 			IxviVioRemoteAsset asset = go.AddComponent<IxviVioRemoteAsset>();
@@ -144,6 +170,30 @@ namespace Tests
 			Assert.Equal("logo_a(Clone)", model.name);
 			Assert.Equal(2f, model.localScale.x);
 			Assert.Equal(-2f, model.position.y);
+
+			IxviVioRemoteAsset resumed = new GameObject("resumed").AddComponent<IxviVioRemoteAsset>();
+			Step();
+			resumed.UseCache = false;
+			int loads = 0;
+			resumed.Load(Url + "uploads/logo_b.png", (bundle, c) => loads++);
+			resumed.Pause();
+			resumed.Resume();
+			StepUntil(() => resumed.Status != IxviVioRemoteAssetBase.LOAD_STATUS.LOADING);
+			Assert.Equal(IxviVioRemoteAssetBase.LOAD_STATUS.LOADED, resumed.Status);
+			Assert.Equal(1, loads);
+		}
+
+		[Fact]
+		public void EmptyAssetBundleIsReportedAsAnError()
+		{
+			string empty = Path.Combine(DataFolder, "empty.unity3d");
+			File.WriteAllBytes(empty, new byte[0]);
+			IxviVioRemoteAsset asset = new GameObject("model").AddComponent<IxviVioRemoteAsset>();
+			bool failed = false;
+			asset.Load("file://" + empty, null, (c, m) => failed = true);
+			StepUntil(() => asset.Status != IxviVioRemoteAssetBase.LOAD_STATUS.LOADING);
+			Assert.Equal(IxviVioRemoteAssetBase.LOAD_STATUS.ERROR, asset.Status);
+			Assert.True(failed);
 		}
 	}
 
@@ -215,6 +265,16 @@ namespace Tests
 			Step(3 * 60);
 			Assert.Equal(0f, content.anchoredPosition.x, 1);
 			Assert.Equal(1, paged.CurrentPage);
+		}
+
+		[Fact]
+		public void AutoAdvanceMovesAVerticalPagerDownAPage()
+		{
+			IxviVioPaginatedScroll paged = Pager(true);
+			paged.Pagination = IxviVioPaginatedScroll.ORIENTATIONS.VERTICAL;
+			Step(3 * 60 + 60);
+			Assert.Equal(400f / 3, content.anchoredPosition.y, 1);
+			Assert.Equal(2, paged.CurrentPage);
 		}
 
 		[Fact]

@@ -61,6 +61,9 @@ namespace Tests
 			b.CreateView("A", b, false);
 			Assert.True(b.Show);
 			Assert.Null(manager.CreateView("Missing"));
+			Assert.Null(b.CreateView("Missing", b));
+			Assert.Null(b.CreateView("Missing", b, true));
+			Assert.True(b.Show);
 		}
 
 		[Fact]

@@ -77,6 +77,9 @@ namespace IxviVio{
 					// flag.
 					TargetPosition = InitialPosition + Vector3.left * CurrentPage * Content.rect.width / NumPages;
 					CurrentPage++;
+				} else if (Pagination == ORIENTATIONS.VERTICAL) {
+					// The setter computes the next page's target on the vertical axis.
+					CurrentPage++;
 				}
 				MoveToPage = true;
 			}

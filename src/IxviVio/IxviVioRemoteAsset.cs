@@ -41,10 +41,11 @@ namespace IxviVio{
 		public override void Resume(){
 			if (Status == LOAD_STATUS.PAUSED) {
 				Status = LOAD_STATUS.LOADING;
-				// Continues from the interrupted step. For FIND_CACHE, the pending ReadETag
-				// callback proceeds by itself once the status is no longer PAUSED.
+				// Continues from the interrupted step. For FIND_CACHE and WAITING_RESPONSE, the pending
+				// ReadETag callback or _Loading proceeds by itself once the status is no longer PAUSED.
 				switch(SubStatus){
 				case LOAD_SUB_STATUS.FIND_CACHE:
+				case LOAD_SUB_STATUS.WAITING_RESPONSE:
 					break;
 				case LOAD_SUB_STATUS.REQUEST:
 					StartCoroutine (_Loading ());
@@ -55,9 +56,9 @@ namespace IxviVio{
 				case LOAD_SUB_STATUS.ENDLOAD_CACHE:
 					EndLoadFromCache ();
 					break;
-				case LOAD_SUB_STATUS.WAITING_RESPONSE:
-					// SubStatus is no longer REQUEST, so _Loading skips creating a request and
-					// handles the existing Res.
+				case LOAD_SUB_STATUS.END_LOAD:
+					// The response arrived while paused. SubStatus is no longer REQUEST, so
+					// _Loading skips creating a request and handles the existing Res.
 					StartCoroutine (_Loading ());
 					break;
 				}
@@ -163,15 +164,27 @@ namespace IxviVio{
 							}
 							Status = LOAD_STATUS.LOADED;
 						} else if (Res.error != null) {
+							// As after a failed cache read, Resume runs the preload fallback again.
+							SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
+							Res.Dispose ();
+							Res = null;
 							LoadFromPreloadCacheAsync (Url, (AssetBundle Image2, int Code2) => {
 								OnLoadCB (Image2, Code2);
 							}, (int Code2, string Message2) => {
 								OnErrorCB (Code, string.Empty);
 							});
 						}
-					} catch (Exception) {
+					} catch (Exception e) {
+						if (Res != null) {
+							Res.Dispose ();
+							Res = null;
+						}
+						OnErrorCB (Code, e.Message);
 					}
 				}
+			} else {
+				// The response arrived while paused; Resume handles it.
+				SubStatus = LOAD_SUB_STATUS.END_LOAD;
 			}
 		}
 
@@ -202,7 +215,8 @@ namespace IxviVio{
 				}, (int Code2, string Message2) => {
 					OnErrorCB (Code, string.Empty);
 				});
-			} else {
+			}
+			if (Res != null) {
 				Res.Dispose ();
 				Res = null;
 			}
@@ -252,6 +266,7 @@ namespace IxviVio{
 			else{
 				OnError();
 			}
+			www.Dispose ();
 		}
 
 		//WriteCache

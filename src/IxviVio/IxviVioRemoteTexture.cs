@@ -57,9 +57,10 @@ namespace IxviVio{
             if (Status == LOAD_STATUS.PAUSED) {
                 Status = LOAD_STATUS.LOADING;
                 switch (SubStatus) {
-                    // The ETag read is still pending. Its callback sees LOADING again and carries
-                    // on, so nothing is started here.
+                    // The ETag read or the response is still pending. Its callback or coroutine sees
+                    // LOADING again and carries on, so nothing is started here.
                     case LOAD_SUB_STATUS.FIND_CACHE:
+                    case LOAD_SUB_STATUS.WAITING_RESPONSE:
                         break;
                     case LOAD_SUB_STATUS.REQUEST:
                         StartCoroutine(_Loading());
@@ -72,7 +73,7 @@ namespace IxviVio{
                         break;
                     // The response already arrived while paused. SubStatus is no longer REQUEST,
                     // so _Loading skips the new request and handles the stored Res.
-                    case LOAD_SUB_STATUS.WAITING_RESPONSE:
+                    case LOAD_SUB_STATUS.END_LOAD:
                         StartCoroutine(_Loading());
                         break;
                 }
@@ -224,15 +225,31 @@ namespace IxviVio{
 
                             Status = LOAD_STATUS.LOADED;
                         } else if (Res.error != null) {
+                            // As after a failed cache read, Resume runs the preload fallback again.
+                            SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
+                            Res.Dispose();
+                            Res = null;
                             LoadFromPreloadCacheAsync(Url,delegate(Texture2D Image,int Code) {
                                 OnLoadCB(Image,Code);
                             },delegate(int Code,string Message) {
                                 OnErrorCB(this.Code,"");
                             });
-                        }    
-                    } catch (Exception) {
+                        } else {
+                            Res.Dispose();
+                            Res = null;
+                            OnErrorCB(Code,"Image not decoded");
+                        }
+                    } catch (Exception e) {
+                        if (Res!=null) {
+                            Res.Dispose();
+                            Res = null;
+                        }
+                        OnErrorCB(Code,e.Message);
                     }
                 }     
+            } else {
+                // The response arrived while paused; Resume handles it.
+                SubStatus = LOAD_SUB_STATUS.END_LOAD;
             }
         }
 
@@ -299,22 +316,39 @@ namespace IxviVio{
 
                             Status = LOAD_STATUS.LOADED;
                         } else if (Res.error != null) {
+                            // As after a failed cache read, Resume runs the preload fallback again.
+                            SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
+                            Res.Dispose();
+                            Res = null;
                             LoadFromPreloadCacheAsync(Url,delegate(Texture2D Image,int Code) {
                                 OnLoadCB(Image,Code);
                             },delegate(int Code,string Message) {
                                 OnErrorCB(this.Code,"");
                             });
-                        }    
+                        } else {
+                            Res.Dispose();
+                            Res = null;
+                            OnErrorCB(Code,"Image not decoded");
+                        }
 
-                    } catch (Exception) {
+                    } catch (Exception e) {
+                        if (Res!=null) {
+                            Res.Dispose();
+                            Res = null;
+                        }
+                        OnErrorCB(Code,e.Message);
                     }
                 }     
+            } else {
+                // The response arrived while paused; Resume handles it.
+                SubStatus = LOAD_SUB_STATUS.END_LOAD;
             }
         }
 
         /// <summary>
         /// Recognises the 8x8 placeholder texture with default sampling that comes back when the
-        /// bytes did not decode. A download that yields it is not shown or cached.
+        /// bytes did not decode. A download that yields it is not shown or cached but reported as an
+        /// error.
         /// </summary>
         bool IsQuestionImage(Texture tex) {
             return tex && tex.name == string.Empty && tex.height == 8 && tex.width == 8 && tex.filterMode == FilterMode.Bilinear && tex.anisoLevel == 1 && tex.wrapMode == TextureWrapMode.Repeat && tex.mipMapBias == 0;
@@ -354,7 +388,8 @@ namespace IxviVio{
                 },delegate(int Code,string Message) {
                     OnErrorCB(this.Code,"");
                 });
-            } else if (Res!=null) {
+            }
+            if (Res!=null) {
                 Res.Dispose ();
                 Res = null;
             }
@@ -385,6 +420,7 @@ namespace IxviVio{
             } else {
                 OnError();
             }
+            www.Dispose ();
 
         }
 

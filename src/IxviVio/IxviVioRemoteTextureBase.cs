@@ -186,6 +186,7 @@ namespace IxviVio {
 			// hash bytes
 			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider ();
 			byte[] hashBytes = md5.ComputeHash (bytes);
+			md5.Clear ();
 			
 			// Convert the hashed bytes to a string (base 16)
 			string hashString = string.Empty;

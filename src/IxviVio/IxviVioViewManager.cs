@@ -32,9 +32,9 @@ namespace IxviVio
 			} else
 			{
 				V=InstantiateView(View,Parent);
-				// The new view's own HideParent decides whether the parent stays visible. This
-				// reads V before the null check, so a view that fails to load throws here.
-				Parent.Show=!V.HideParent;
+				// The new view's own HideParent decides whether the parent stays visible; a view
+				// that fails to load leaves the parent as it is.
+				if (V!=null) Parent.Show=!V.HideParent;
 			}
 			if (V!=null)
 				V.Parent.AddChild(V);
@@ -55,7 +55,7 @@ namespace IxviVio
 			{
 				V=InstantiateView(View,Parent);
 				// Same as above, except the caller's flag decides whether the parent is hidden.
-				Parent.Show=!HideParent;
+				if (V!=null) Parent.Show=!HideParent;
 			}
 			if (V!=null)
 				V.Parent.AddChild(V);

@@ -96,7 +96,7 @@ namespace IxviVio
 				return false;
 			}
 			
-			string[]	lines = textAsset.text.Split ('\n');			
+			string[]	lines = textAsset.text.Split (new char[] {'\r', '\n'});			
 			
 			string msgid  = string.Empty;
 			string msgstr = string.Empty;
