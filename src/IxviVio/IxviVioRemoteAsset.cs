@@ -166,13 +166,7 @@ namespace IxviVio{
 						} else if (Res.error != null) {
 							// As after a failed cache read, Resume runs the preload fallback again.
 							SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
-							Res.Dispose ();
-							Res = null;
-							LoadFromPreloadCacheAsync (Url, (AssetBundle Image2, int Code2) => {
-								OnLoadCB (Image2, Code2);
-							}, (int Code2, string Message2) => {
-								OnErrorCB (Code, string.Empty);
-							});
+							EndLoadErrorFromCache ();
 						}
 					} catch (Exception e) {
 						if (Res != null) {

@@ -227,13 +227,7 @@ namespace IxviVio{
                         } else if (Res.error != null) {
                             // As after a failed cache read, Resume runs the preload fallback again.
                             SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
-                            Res.Dispose();
-                            Res = null;
-                            LoadFromPreloadCacheAsync(Url,delegate(Texture2D Image,int Code) {
-                                OnLoadCB(Image,Code);
-                            },delegate(int Code,string Message) {
-                                OnErrorCB(this.Code,"");
-                            });
+                            EndLoadErrorFromCache();
                         } else {
                             Res.Dispose();
                             Res = null;
@@ -318,13 +312,7 @@ namespace IxviVio{
                         } else if (Res.error != null) {
                             // As after a failed cache read, Resume runs the preload fallback again.
                             SubStatus = LOAD_SUB_STATUS.ENDLOAD_CACHE_ERROR;
-                            Res.Dispose();
-                            Res = null;
-                            LoadFromPreloadCacheAsync(Url,delegate(Texture2D Image,int Code) {
-                                OnLoadCB(Image,Code);
-                            },delegate(int Code,string Message) {
-                                OnErrorCB(this.Code,"");
-                            });
+                            EndLoadErrorFromCache();
                         } else {
                             Res.Dispose();
                             Res = null;
