@@ -249,7 +249,7 @@ public class CompaniesView : IxviVioView
 			}
 		}		
 				
-			((IxviVioPaginatedScroll)carouselLayout.parent.GetComponent<IxviVioPaginatedScroll>()).NumPages = list.Count;
+			carouselLayout.parent.GetComponent<IxviVioPaginatedScroll>().NumPages = list.Count;
 	        foreach (Hashtable item in list)
 	        {
 	        	GameObject obj = (GameObject)GameObject.Instantiate(Resources.Load("Items/CarouselItem"));
@@ -488,7 +488,7 @@ public class CompaniesView : IxviVioView
 		cont = ((currentPage*maxItems) - maxItems);
 					
 		fillScroll();
-		((RectTransform)mainLayout.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0,0);	
+		mainLayout.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);	
 	}
 	
 	public void prevPage(){
@@ -501,7 +501,7 @@ public class CompaniesView : IxviVioView
 		cont = ((currentPage*maxItems) - maxItems);
 					
 		fillScroll();
-		((RectTransform)mainLayout.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0,0);
+		mainLayout.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);
 		
 	}
 	
@@ -689,7 +689,7 @@ public class CompaniesView : IxviVioView
 			cont = 0;
 						
 			fillScroll();
-			((RectTransform)mainLayout.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0,0);
+			mainLayout.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);
 			
 			HideFilters();
 			
@@ -719,7 +719,7 @@ public class CompaniesView : IxviVioView
 		cont = 0;
 					
 		fillScroll();
-		((RectTransform)mainLayout.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0,0);
+		mainLayout.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);
 		
 		HideFilters();
 	}

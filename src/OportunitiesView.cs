@@ -262,7 +262,7 @@ public class OportunitiesView : IxviVio.IxviVioView {
 				// Copies the items into a typed list so they can be sorted with a comparison, then
 				// writes them back into the same ArrayList instance.
 				List<Hashtable> myList = new List<Hashtable>();
-				foreach(Hashtable item in (ArrayList)listAll){
+				foreach(Hashtable item in listAll){
 					myList.Add(item);
 				}
 				myList.Sort((Hashtable a, Hashtable b) => {

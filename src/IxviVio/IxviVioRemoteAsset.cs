@@ -314,7 +314,7 @@ namespace IxviVio{
 			// completion are dropped.
 			if (Status == LOAD_STATUS.LOADING) {
 				Status = LOAD_STATUS.LOADED;
-				Asset = (AssetBundle)asst;
+				Asset = asst;
 				if (LastOnLoad != null) {
 					LastOnLoad.Invoke (asst, Code);
 				}

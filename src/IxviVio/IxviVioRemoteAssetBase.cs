@@ -94,11 +94,11 @@ namespace IxviVio
 		}
 		public void LoadForceCache(String Url)
 		{
-			LoadForceCache(Url, (LoadDelegate)null, (ErrorDelegate)null);
+			LoadForceCache(Url, null, null);
 		}
 		public void LoadForceCache(String Url, LoadDelegate OnLoad)
 		{
-			LoadForceCache(Url, OnLoad, (ErrorDelegate)null);
+			LoadForceCache(Url, OnLoad, null);
 		}
 		public void LoadForceCache(string Url, LoadDelegate OnLoad, ErrorDelegate OnError)
 		{
@@ -120,12 +120,12 @@ namespace IxviVio
 		
 		public void Load(string Url)
 		{
-			Load(Url, (LoadDelegate)null, (ErrorDelegate)null);
+			Load(Url, null, null);
 		}
 
 		public void Load(string Url, LoadDelegate OnLoad)
 		{
-			Load(Url, OnLoad, (ErrorDelegate)null);
+			Load(Url, OnLoad, null);
 		}
 		
 		public void Load(string Url, LoadDelegate OnLoad, ErrorDelegate OnError)
@@ -136,7 +136,7 @@ namespace IxviVio
 		
 		public void Load(LoadDelegate OnLoad)
 		{
-			Load(OnLoad, (ErrorDelegate)null);
+			Load(OnLoad, null);
 		}
 		
 		public void Load(LoadDelegate OnLoad, ErrorDelegate OnError)
