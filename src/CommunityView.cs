@@ -120,7 +120,6 @@ public class CommunityView : IxviVioView
                         {
                             communitiy.lastMembers = new ArrayList();
                             ArrayList membersList = (ArrayList)temp["members"];
-                            int i = 0;
                             foreach (Hashtable auxMember in membersList)
                             {
                                 Members myMemebers = new Members();
@@ -156,7 +155,6 @@ public class CommunityView : IxviVioView
                                     myMemebers.communityID = (int)auxMember["community"];
 
                                 communitiy.lastMembers.Add(myMemebers);
-                                i++;
                             }
                         }
 

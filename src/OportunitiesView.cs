@@ -215,8 +215,7 @@ public class OportunitiesView : IxviVio.IxviVioView {
 						WWW www = new WWW (ServerProtocol.Instance.urlGetRecommendedOportunities + 2522);
 						yield return www;
 						if (string.IsNullOrEmpty (www.error)) {
-								var deserializedResults = IxviVio.JSON.JsonDecode (www.text);
-								var dic = (Hashtable)deserializedResults;
+								var dic = (Hashtable)IxviVio.JSON.JsonDecode (www.text);
 								// Only the "sameCountry" array of the response is used as the
 								// recommended list.
 								list = (ArrayList)dic ["sameCountry"];
@@ -256,8 +255,7 @@ public class OportunitiesView : IxviVio.IxviVioView {
 			WWW www = new WWW (ServerProtocol.Instance.urlGetOportunities);
 			yield return www;
 			if (string.IsNullOrEmpty (www.error)) {
-				var deserializedResults = IxviVio.JSON.JsonDecode (www.text);
-				var dic = (Hashtable)deserializedResults;
+				var dic = (Hashtable)IxviVio.JSON.JsonDecode (www.text);
 				listAll = (ArrayList)dic["results"];
 				// Copies the items into a typed list so they can be sorted with a comparison, then
 				// writes them back into the same ArrayList instance.

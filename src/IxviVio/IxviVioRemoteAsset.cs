@@ -148,8 +148,7 @@ namespace IxviVio{
 								}
 							}));
 						} else if (Res.error == null && Status == LOAD_STATUS.LOADING) {
-							AssetBundle Image = Res.assetBundle;
-							Asset = (AssetBundle)Image;
+							Asset = Res.assetBundle;
 							if (LastOnLoad != null) {
 								LastOnLoad.Invoke (Asset, Code);
 							}
@@ -184,8 +183,7 @@ namespace IxviVio{
 
 		private void EndLoadFromCache(){
 			if (Status != LOAD_STATUS.CANCELLED) {
-				AssetBundle Image = ResCache.assetBundle;
-				Asset = (AssetBundle)Image;
+				Asset = ResCache.assetBundle;
 				if (LastOnLoad != null) {
 					LastOnLoad.Invoke (Asset, Code);
 				}
