@@ -72,10 +72,10 @@ namespace IxviVio{
 				SubStatus = LOAD_SUB_STATUS.FIND_CACHE;
 				if(UseCache){
 					StartCoroutine (ReadETag (Url, (string Etag)=>{
-						string[] tmp = Etag.Split('\n');
-						RequestHeaders["If-Modified-Since"] = tmp[0];
-						if(tmp.Length >= 2){
-							RequestHeaders["If-None-Match"] = tmp[1];
+						string[] Tags = Etag.Split('\n');
+						RequestHeaders["If-Modified-Since"] = Tags[0];
+						if(Tags.Length >= 2){
+							RequestHeaders["If-None-Match"] = Tags[1];
 						}
 						HasCache = true;
 						SubStatus = LOAD_SUB_STATUS.REQUEST;
@@ -202,10 +202,10 @@ namespace IxviVio{
 
 		private void EndLoadErrorFromCache(){
 			if (Status != LOAD_STATUS.CANCELLED) {
-				LoadFromPreloadCacheAsync (Url, (AssetBundle Image2, int Code2) => {
-					OnLoadCB (Image2, Code2);
-				}, (int Code2, string Message2) => {
-					OnErrorCB (Code, string.Empty);
+				LoadFromPreloadCacheAsync (Url, (AssetBundle Bundle, int Code) => {
+					OnLoadCB (Bundle, Code);
+				}, (int Code, string Message) => {
+					OnErrorCB (this.Code, string.Empty);
 				});
 			}
 			if (Res != null) {
@@ -268,11 +268,11 @@ namespace IxviVio{
 			if (Res.responseHeaders.ContainsKey ("LAST-MODIFIED")) {
 				string Path = Application.temporaryCachePath + "/ixvivio." + MD5 (Res.url);
 				Debug.Log ("guardado en -> " + Application.temporaryCachePath + "/ixvivio." + MD5 (Res.url));
-				string EtaString = Res.responseHeaders ["LAST-MODIFIED"];
+				string Etag = Res.responseHeaders ["LAST-MODIFIED"];
 				if (Res.responseHeaders.ContainsKey ("ETAG")) {
-					EtaString += "\n" + Res.responseHeaders ["ETAG"];
+					Etag += "\n" + Res.responseHeaders ["ETAG"];
 				}
-				File.WriteAllText (Path + ".etag", EtaString);
+				File.WriteAllText (Path + ".etag", Etag);
 				File.WriteAllBytes (Path + ".unity3d", Res.bytes);
 			}
 		}
@@ -286,35 +286,35 @@ namespace IxviVio{
 			}
 		}
 
-		private IEnumerator LoadFromPreloadCache(string Ur){
+		private IEnumerator LoadFromPreloadCache(string Url){
 			string Path = "file://" + Application.streamingAssetsPath + "/PreloadCache/" + MD5 (Url) + ".unity3d";
 			Debug.Log ("Load from preload cache: " + Path);
 			WWW www = new WWW (Path);
 			www.threadPriority = ThreadPriority.Low;
 			yield return www;
-			Debug.Log("Preload ended " + www.isDone+ " progress "+ www.progress+ " Status "+ Status +" "+Url);
+			Debug.Log("Preload ended " + www.isDone+ " progress "+ www.progress+ " Status "+ Status +" "+this.Url);
 			if(Status != LOAD_STATUS.CANCELLED){
 				if (string.IsNullOrEmpty (www.error)) {
-					Debug.Log("Has preload for "+Url);
+					Debug.Log("Has preload for "+this.Url);
 					
 					// Preloaded copies are reported with code 304.
 					OnLoadCB(www.assetBundle,304);
 				} else {
-					Debug.Log("No preload for "+Url);
+					Debug.Log("No preload for "+this.Url);
 					OnErrorCB(404,"Image not found");
 				}
 			}
 		}
 
-		private void OnLoadCB(AssetBundle asst, int Code){
+		private void OnLoadCB(AssetBundle Bundle, int Code){
 			Debug.Log("OnLoadCB "+Status +" " + Url);
 			// Only a LOADING request accepts a result, so late callbacks after cancel or
 			// completion are dropped.
 			if (Status == LOAD_STATUS.LOADING) {
 				Status = LOAD_STATUS.LOADED;
-				Asset = asst;
+				Asset = Bundle;
 				if (LastOnLoad != null) {
-					LastOnLoad.Invoke (asst, Code);
+					LastOnLoad.Invoke (Bundle, Code);
 				}
 				else{
 					Debug.Log("OnLoadCB is null "+ Url);
