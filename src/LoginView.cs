@@ -73,17 +73,17 @@ public class LoginView : IxviVioView {
 		ServerProtocol.Instance.setCookie = setCookie;
 
 		// Splits the Set-Cookie value on ';' and keeps the last part that mentions csrftoken.
-		string[] aux1 = setCookie.Split (";" [0]);
+		string[] cookieParts = setCookie.Split (";" [0]);
 		csrftoken = string.Empty;
-		foreach (string item in aux1) {
+		foreach (string item in cookieParts) {
 			if (item.Contains ("csrftoken")) {
 				csrftoken = item;
 			}
 		}
 
-		string[] altr = csrftoken.Split ("=" [0]);
+		string[] tokenParts = csrftoken.Split ("=" [0]);
 		// Takes the text after the first '='; a cookie with no csrftoken part gives an empty token.
-		csrftoken = altr.Length > 1 ? altr [1] : string.Empty;
+		csrftoken = tokenParts.Length > 1 ? tokenParts [1] : string.Empty;
 		ServerProtocol.Instance.csrftoken = csrftoken;
 
 		// The main view opens without asking for credentials only when the token saved at the last
