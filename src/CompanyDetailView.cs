@@ -151,17 +151,17 @@ public class CompanyDetailView : IxviVioView {
 			ratings.text = "(" + auxRatings.Count.ToString() + ")";
 			
 			
-			float average = 0;
+			float total = 0;
 		
 			if(auxRatings.Count > 0){
 				foreach (Hashtable item in auxRatings) {
-					average += (int)item["rating"];
+					total += (int)item["rating"];
 				}
 			}
 		
 			// An empty list gives 0 and no star. Example: ratings 4, 5, 5 average 4.67 and round
 			// to 5 stars.
-			float averageRounded = auxRatings.Count > 0 ? Mathf.Round(((average) / (auxRatings.Count))) : 0;
+			float averageRounded = auxRatings.Count > 0 ? Mathf.Round(((total) / (auxRatings.Count))) : 0;
 			
 			print("average: " + averageRounded);
 			

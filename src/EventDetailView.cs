@@ -142,22 +142,22 @@ public class EventDetailView : IxviVioView {
 			ratings.text = "(" + r.Count.ToString() + ")";
 			
 			#region Local method
-			float auxF = 0f;
+			float total = 0f;
 			
 			if(r.Count > 0)
 			{
 				foreach (Hashtable h in r)
 				{
-					auxF = auxF + (int)h["rating"];
+					total = total + (int)h["rating"];
 				}
 			}
 			
 			// With no ratings the mean is 0 and no star is lit. Ratings 4, 5, 5 average 4.67, round
 			// to 5 and light all five stars.
-			float result = r.Count > 0 ? Mathf.Round(auxF / r.Count) : 0f;
+			float mean = r.Count > 0 ? Mathf.Round(total / r.Count) : 0f;
 			
-			print ("average: " + result);
-			if(result < 1f)
+			print ("average: " + mean);
+			if(mean < 1f)
 			{
 				star1.SetActive(false);
 				star2.SetActive(false);
@@ -165,7 +165,7 @@ public class EventDetailView : IxviVioView {
 				star4.SetActive(false);
 				star5.SetActive(false);
 			}
-			else if(result >=1f && result < 2f)
+			else if(mean >=1f && mean < 2f)
 			{
 				star1.SetActive(true);
 				star2.SetActive(false);
@@ -173,7 +173,7 @@ public class EventDetailView : IxviVioView {
 				star4.SetActive(false);
 				star5.SetActive(false);
 			}
-			else if(result >=2f && result < 3f)
+			else if(mean >=2f && mean < 3f)
 			{
 				star1.SetActive(true);
 				star2.SetActive(true);
@@ -181,7 +181,7 @@ public class EventDetailView : IxviVioView {
 				star4.SetActive(false);
 				star5.SetActive(false);
 			}
-			else if(result >=3f && result < 4f)
+			else if(mean >=3f && mean < 4f)
 			{
 				star1.SetActive(true);
 				star2.SetActive(true);
@@ -189,7 +189,7 @@ public class EventDetailView : IxviVioView {
 				star4.SetActive(false);
 				star5.SetActive(false);
 			}
-			else if(result >=4f && result < 5f)
+			else if(mean >=4f && mean < 5f)
 			{
 				star1.SetActive(true);
 				star2.SetActive(true);
@@ -197,7 +197,7 @@ public class EventDetailView : IxviVioView {
 				star4.SetActive(true);
 				star5.SetActive(false);
 			}
-			else if(result >= 5f)
+			else if(mean >= 5f)
 			{
 				star1.SetActive(true);
 				star2.SetActive(true);

@@ -119,19 +119,19 @@ public class OpportunityDetailView : IxviVio.IxviVioView {
 			ArrayList r = (ArrayList)data["ratings"];
 			ratings.text="("+r.Count.ToString()+")";
 
-			float avg=0;
+			float total=0;
 
 			if(r.Count>0)
 			{
 				foreach(Hashtable rating in r){
 					// Each rating must be boxed as an int; any other numeric type throws on this
 					// unboxing cast.
-					avg+=(int)rating["rating"];
+					total+=(int)rating["rating"];
 				}
 			}
 			// The mean is rounded to whole stars: ratings 4, 5 and 5 sum to 14, and 14 / 3 = 4.67
 			// rounds to 5.
-			float mean=r.Count>0 ? Mathf.Round(avg/r.Count) : 0;
+			float mean=r.Count>0 ? Mathf.Round(total/r.Count) : 0;
 
 			print("average: "+mean);
 
