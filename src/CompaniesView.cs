@@ -117,11 +117,11 @@ public class CompaniesView : IxviVioView
 			// the last one in the loop.
 			countryClickHandler(item.GetComponent<DropDownItem>().button, country, i);
 			
-			GameObject item2 = (GameObject)GameObject.Instantiate(Resources.Load("Items/DropDownItem"));
-			item2.transform.SetParent(countriesLayoutNewOpportunity,false);
-			item2.GetComponent<DropDownItem>().country.text = country;
-			item2.GetComponent<DropDownItem>().index = i;
-			countryClickHandlerNewOpportunity(item2.GetComponent<DropDownItem>().button, country, i);			
+			GameObject itemNewOpportunity = (GameObject)GameObject.Instantiate(Resources.Load("Items/DropDownItem"));
+			itemNewOpportunity.transform.SetParent(countriesLayoutNewOpportunity,false);
+			itemNewOpportunity.GetComponent<DropDownItem>().country.text = country;
+			itemNewOpportunity.GetComponent<DropDownItem>().index = i;
+			countryClickHandlerNewOpportunity(itemNewOpportunity.GetComponent<DropDownItem>().button, country, i);			
 			
 			i++;
 		}

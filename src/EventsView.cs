@@ -256,26 +256,26 @@ public class EventsView : IxviVioView {
 				Hashtable data = (Hashtable)JSON.JsonDecode(www.text);
 				listAll = (ArrayList)data["results"];
 
-				List<Hashtable> list2 = new List<Hashtable>();
+				List<Hashtable> sortedList = new List<Hashtable>();
 
-				foreach (Hashtable event1 in listAll)
+				foreach (Hashtable element in listAll)
 				{
-					list2.Add(event1);
+					sortedList.Add(element);
 				}
 
 
 				// Comparing b to a sorts newest publicationDate first; an event without that field
 				// throws during the sort.
-				list2.Sort(delegate (Hashtable a, Hashtable b) {
+				sortedList.Sort(delegate (Hashtable a, Hashtable b) {
 					return DateTime.Parse(b["publicationDate"].ToString()).CompareTo(DateTime.Parse(a["publicationDate"].ToString()));
 				});
 				// listAll is emptied and refilled in sorted order rather than replaced, so it
 				// stays the same object that was decoded.
 				listAll.Clear();
 
-				foreach (Hashtable element1 in list2)
+				foreach (Hashtable element in sortedList)
 				{
-					listAll.Add(element1);
+					listAll.Add(element);
 				}
 
 				ServerProtocol.Instance.listEventsAll = listAll;
@@ -318,24 +318,24 @@ public class EventsView : IxviVioView {
 				// Draws from cont up to the page end; cont must already hold the first index of
 				// the page, which nextPage, prevPage and the filter paths set before calling here.
 				for (int index = cont; index < finalCount; index ++) {
-					Hashtable element2 = (Hashtable)listAll[index];
-					var item2 = (GameObject)Instantiate (Resources.Load ("Items/ListItem"));
-					item2.transform.SetParent (listLayout, false);
-					item2.GetComponent<ListItem> ().title.text = (element2 ["title"] != null) ? element2 ["title"].ToString () : string.Empty;
-					if (element2 ["sector"] != null) {
-						item2.GetComponent<ListItem> ().company.text = element2 ["sector"].ToString ();
+					Hashtable element = (Hashtable)listAll[index];
+					var item = (GameObject)Instantiate (Resources.Load ("Items/ListItem"));
+					item.transform.SetParent (listLayout, false);
+					item.GetComponent<ListItem> ().title.text = (element ["title"] != null) ? element ["title"].ToString () : string.Empty;
+					if (element ["sector"] != null) {
+						item.GetComponent<ListItem> ().company.text = element ["sector"].ToString ();
 					}
-					if (element2["city"] != null && element2["country"] != null)
+					if (element["city"] != null && element["country"] != null)
 					{
-						int index2 = System.Array.IndexOf(CountryArrays.Abbreviations, element2["country"].ToString());
-						if (index2 >= 0)
-							item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
+						int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations, element["country"].ToString());
+						if (countryIndex >= 0)
+							item.GetComponent<ListItem>().location.text = element["city"].ToString() + ", " + CountryArrays.Names[countryIndex];
 					}
-					if (element2 ["photo"] != null) {
-						item2.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element2 ["photo"].ToString ());
+					if (element ["photo"] != null) {
+						item.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element ["photo"].ToString ());
 					}
 
-					eventClickHandler (item2.GetComponent<ListItem> ().button, element2);
+					eventClickHandler (item.GetComponent<ListItem> ().button, element);
 					cont++;
 				}
 
@@ -367,24 +367,24 @@ public class EventsView : IxviVioView {
 				// Last (or only) page: stops at the list end instead of the page end so a short
 				// final page does not index past listAll.
 				for (int index = cont; index < totalListAllElements; index ++) {
-					Hashtable element2 = (Hashtable)listAll[index];
-					var item2 = (GameObject)Instantiate (Resources.Load ("Items/ListItem"));
-					item2.transform.SetParent (listLayout, false);
-					item2.GetComponent<ListItem> ().title.text = (element2 ["title"] != null) ? element2 ["title"].ToString () : string.Empty;
-					if (element2 ["sector"] != null) {
-						item2.GetComponent<ListItem> ().company.text = element2 ["sector"].ToString ();
+					Hashtable element = (Hashtable)listAll[index];
+					var item = (GameObject)Instantiate (Resources.Load ("Items/ListItem"));
+					item.transform.SetParent (listLayout, false);
+					item.GetComponent<ListItem> ().title.text = (element ["title"] != null) ? element ["title"].ToString () : string.Empty;
+					if (element ["sector"] != null) {
+						item.GetComponent<ListItem> ().company.text = element ["sector"].ToString ();
 					}
-					if (element2["city"] != null && element2["country"] != null)
+					if (element["city"] != null && element["country"] != null)
 					{
-						int index2 = System.Array.IndexOf(CountryArrays.Abbreviations, element2["country"].ToString());
-						if (index2 >= 0)
-							item2.GetComponent<ListItem>().location.text = element2["city"].ToString() + ", " + CountryArrays.Names[index2];
+						int countryIndex = System.Array.IndexOf(CountryArrays.Abbreviations, element["country"].ToString());
+						if (countryIndex >= 0)
+							item.GetComponent<ListItem>().location.text = element["city"].ToString() + ", " + CountryArrays.Names[countryIndex];
 					}
-					if (element2 ["photo"] != null) {
-						item2.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element2 ["photo"].ToString ());
+					if (element ["photo"] != null) {
+						item.GetComponent<ListItem> ().image.Load (ServerProtocol.urlBase + element ["photo"].ToString ());
 					}
 
-					eventClickHandler (item2.GetComponent<ListItem> ().button, element2);
+					eventClickHandler (item.GetComponent<ListItem> ().button, element);
 					cont++;
 				}
 
@@ -608,11 +608,11 @@ public class EventsView : IxviVioView {
 				string title = titleInput.text.ToLower();
 				ArrayList tempList = new ArrayList();
 
-				foreach (Hashtable attendee in filteredList)
+				foreach (Hashtable item in filteredList)
 				{
-					if (attendee["title"] != null && attendee["title"].ToString().ToLower().Contains(title))
+					if (item["title"] != null && item["title"].ToString().ToLower().Contains(title))
 					{
-						tempList.Add(attendee);
+						tempList.Add(item);
 					}
 				}
 
