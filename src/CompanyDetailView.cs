@@ -161,7 +161,7 @@ public class CompanyDetailView : IxviVioView {
 		
 			// An empty list gives 0 and no star. Example: ratings 4, 5, 5 average 4.67 and round
 			// to 5 stars.
-			float averageRounded = auxRatings.Count > 0 ? Mathf.Round(((total) / (auxRatings.Count))) : 0;
+			float averageRounded = auxRatings.Count > 0 ? Mathf.Round(total / auxRatings.Count) : 0;
 			
 			print("average: " + averageRounded);
 			

@@ -79,11 +79,11 @@ namespace IxviVio {
 			{
 				// Add a new duration
 				if (float.IsInfinity(Repeat)) {
-					this.CurrentDuration+=(1)*this.Duration;
+					this.CurrentDuration+=this.Duration;
 					CurrentLoop++;
 				}
 				else if (Repeat>=2) {
-					this.CurrentDuration+=(1)*this.Duration;
+					this.CurrentDuration+=this.Duration;
 					Repeat--;
 					CurrentLoop++;
 				} else if (Repeat>1) {
